@@ -229,7 +229,7 @@ public class Garage : MonoBehaviour
     public void CheckTutorial()
     {
 
-        if (Account.instance.TutorialState == TutorialStates.StartUp)
+        if (Account.instance.TutorialState == Account.Tutorial.Intro)
         {
 
             LevelSelect.instance.ShowTutorial();
@@ -575,9 +575,24 @@ public class Garage : MonoBehaviour
             return;
 
         ShopIntro.IsVisible = false;
-        ShopRefillGas.IsVisible = true;
-        currentPopUpWindow = ShopRefillGas;
+        ShopFreeCoins.IsVisible = true;
+        currentPopUpWindow = ShopFreeCoins;
         shopOpen = true;
+    }
+
+    public void RefillGas()
+    {
+        // A full tank of ten costs GetFuelPrice, paid as BuyCar pays for a car.
+        if (Account.instance.Money - Account.instance.GetFuelPrice() >= 0)
+        {
+            Account.instance.Money -= Account.instance.GetFuelPrice();
+            Account.instance.Fuel = 10;
+            Account.instance.MiniSave();
+            SetCredits();
+            ClosePopupWindow();
+        }
+        else
+            OpenGoToShop();
     }
 
     public void CloseShop()

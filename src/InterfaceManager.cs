@@ -488,9 +488,9 @@ public class InterfaceManager : MonoBehaviour {
 					//Marked Man = yellow
 					color = "yellow";
 				}
-				if (currentRaceType == RaceManager.RaceType.DrivingDuel)
+				if (currentRaceType == RaceManager.RaceType.Race)
 				{
-					//Driving Duel = blue
+					//Race = blue
 					color = "blue";
 				}
 				if (currentRaceType == RaceManager.RaceType.RoadRage)

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class MinimapColor : MonoBehaviour {
+
+	public bool partOfRace;
+	public Color normalColor = Color.white;
+
+	void Update()
+	{
+		// Roads of the current route take the colour of the race type.
+		if (partOfRace && RaceManager.instance.currentRace != null)
+			renderer.material.color = RaceManager.instance.GetColor(RaceManager.instance.currentRace.thisRace);
+		else
+			renderer.material.color = normalColor;
+	}
+}
