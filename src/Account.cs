@@ -274,6 +274,7 @@ public class Account : MonoBehaviour
             Cars[i].TorqueUpgrade = PlayerPrefs.GetInt(Cars[i].Name + "TorqueUpgrade", 0);
             Cars[i].BrakeUpgrade = PlayerPrefs.GetFloat(Cars[i].Name + "BrakeUpgrade", 0);
             Cars[i].HealthUpgrade = PlayerPrefs.GetInt(Cars[i].Name + "HealthUpgrade", 0);
+            Cars[i].NitroUpgrade = PlayerPrefs.GetFloat(Cars[i].Name + "NitroUpgrade", 0);
             // The first car starts unlocked, all others locked.
             if (i == 0)
                 Cars[i].Unlocked = Convert.ToBoolean(PlayerPrefs.GetInt(Cars[i].Name + "Unlocked", 1));
@@ -330,6 +331,7 @@ public class Account : MonoBehaviour
             PlayerPrefs.SetInt(Cars[i].Name + "TorqueUpgrade", Cars[i].TorqueUpgrade);
             PlayerPrefs.SetFloat(Cars[i].Name + "BrakeUpgrade", Cars[i].BrakeUpgrade);
             PlayerPrefs.SetInt(Cars[i].Name + "HealthUpgrade", Cars[i].HealthUpgrade);
+            PlayerPrefs.SetFloat(Cars[i].Name + "NitroUpgrade", Cars[i].NitroUpgrade);
             PlayerPrefs.SetInt(Cars[i].Name + "Unlocked", Convert.ToInt32(Cars[i].Unlocked));
 
             PlayerPrefs.SetInt(Cars[i].Name + "CarColor", Cars[i].CarColor);
