@@ -55,8 +55,12 @@ public class CarControllerV2 : MonoBehaviour {
 		if (Input.GetKey(KeyCode.RightArrow))
 			steerInput = 1;
 
+		// Off its wheels the car slides to a stop on its roof or side.
 		if (!AllWheelsOnGround())
+		{
+			rigidbody.velocity = Vector3.MoveTowards(rigidbody.velocity, Vector3.zero, 10f * Time.deltaTime);
 			return;
+		}
 
 		float forwardSpeed = Vector3.Dot(rigidbody.velocity, transform.forward);
 		if (motorInput > 0 && Speed < maxSpeed)

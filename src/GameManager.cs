@@ -351,7 +351,7 @@ public class GameManager : MonoBehaviour {
 		//Check Endkonditions
 		if(RaceManager.instance.currentRace.raceType == RaceManager.RaceType.RoadRage)
 		{
-			if(takeDowns >= RaceManager.instance.currentRace.takedownCondition)
+			if(RaceManager.instance.currentRaceStats.TakeDowns >= RaceManager.instance.currentRace.takedownCondition)
 			{
 				RaceManager.instance.EndRace();
 			}

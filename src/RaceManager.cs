@@ -246,7 +246,6 @@ public class RaceManager : MonoBehaviour {
 		spawningAI = true;
 		while (AIsPresent < density) {
 			SpawnAI (aggressive);
-			AIsPresent++;
 			yield return new WaitForSeconds (1);
 		}
 		spawningAI = false;
@@ -273,6 +272,7 @@ public class RaceManager : MonoBehaviour {
 		ai.GetComponent<SmartAICar> ().instance = ai;
 		ai.GetComponent<SmartAICar> ().maxSpeed = GameManager.instance.playerController.maxSpeed*1.25f;
 		AIsInScene.Add (ai);
+		AIsPresent++;
 		ai.rigidbody.AddForce (ai.transform.forward*GameManager.instance.playerController.Speed*25000);
 	}
 

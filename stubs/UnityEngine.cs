@@ -174,7 +174,7 @@ namespace UnityEngine
     {
         Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
-        internal Vector3 localPosition;
+        public Vector3 localPosition;
         internal Quaternion localRotation = Quaternion.identity;
 
         public Transform parent
