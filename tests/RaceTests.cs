@@ -1,0 +1,258 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The race scene "Stadium", reached from the menu as a player does and driven through the host.</summary>
+public class RaceTests : GameTest
+{
+    static GameObject Player { get { return GameManager.instance.Player; } }
+
+    /// <summary>Opens the level select and picks the mode (an Account.GameState index).</summary>
+    void Race(Account.GameState mode, Action save = null)
+    {
+        StartWith(() =>
+        {
+            PlayerPrefs.SetInt("TutorialState", (int)Account.Tutorial.Complete);
+            if (save != null)
+                save();
+        });
+        Run("tap Garage.PlayGame", "wait 2", "tap LevelSelect.SelectMode " + (int)mode, "wait 0.5");
+    }
+
+    /// <summary>Closes the mode's description and waits out the countdown.</summary>
+    void Go()
+    {
+        Run("tap InterfaceManager.CloseStartRace", "wait 4");
+    }
+
+    static string Finish()
+    {
+        return ((BrakeZone[])UnityEngine.Object.FindObjectsOfType(typeof(BrakeZone))).First(z => z.isFinish).name;
+    }
+
+    /// <summary>A roadblock that closes a road: active, solid and tagged "Wall".</summary>
+    static GameObject Wall()
+    {
+        return ((BrakeZone[])UnityEngine.Object.FindObjectsOfType(typeof(BrakeZone))).First(z => !z.GetComponent<BoxCollider>().isTrigger).gameObject;
+    }
+
+    static SmartAICar[] AICars()
+    {
+        return (SmartAICar[])UnityEngine.Object.FindObjectsOfType(typeof(SmartAICar));
+    }
+
+    /// <summary>Sends the player's car at the object at that speed, as the physics engine would see it hit.</summary>
+    void Ram(GameObject other, float speed)
+    {
+        Player.transform.position = other.transform.position - (other.transform.position - Player.transform.position).normalized * 2;
+        Vector3 v = (other.transform.position - Player.transform.position).normalized * speed;
+        Run(string.Format("set {0} velocity {1},{2},{3}", Player.name, v.x, v.y, v.z), "collide " + Player.name + " " + other.name);
+    }
+
+    static string Text(string label)
+    {
+        return Control<dfLabel>(label).Text;
+    }
+
+    [Theory]
+    [InlineData(Account.GameState.Race, 3, "TrafficCar(Clone)")]
+    [InlineData(Account.GameState.TimedRace, 0, null)]
+    [InlineData(Account.GameState.RoadRage, 0, null)]
+    [InlineData(Account.GameState.MarkedMan, 0, null)]
+    [InlineData(Account.GameState.GangTutorial, 3, "Alley Cats(Clone)")]
+    [InlineData(Account.GameState.GangRace, 3, "Alley Cats(Clone)")]
+    [InlineData(Account.GameState.GangTimed, 0, null)]
+    [InlineData(Account.GameState.GangMarked, 0, null)]
+    [InlineData(Account.GameState.BossRace, 1, "Alley Cats(Clone)")]
+    public void EachModeStartsItsRace(Account.GameState mode, int opponents, string opponent)
+    {
+        Race(mode, () => PlayerPrefs.SetInt("FalconPowerUpgrade", 2));
+
+        Assert.Equal(1, Application.loadedLevel);
+        Assert.NotNull(LevelManager.instance);
+        Assert.NotNull(PrefabPoolManager.instance);
+        Assert.Equal(136f, GameManager.instance.playerController.maxSpeed);
+        Assert.Equal(9, Account.instance.Fuel);
+        RaceManager.Race race = RaceManager.instance.currentRace;
+        Assert.Equal((RaceManager.RaceType)mode, race.raceType);
+        Assert.True(Vector3.Distance(Player.transform.position, race.thisRace.transform.position) < 20f);
+        Assert.Equal(opponents, AICars().Length);
+        Assert.All(AICars(), ai => Assert.Equal(opponent, ai.name));
+        if (mode == Account.GameState.GangRace)
+            Assert.Equal("Alley CatsMember", Account.instance.Career[0].Body.mainTexture.name);
+        if (mode == Account.GameState.BossRace)
+            Assert.Equal("Alley CatsBoss", Account.instance.Career[0].Body.mainTexture.name);
+
+        if (mode == Account.GameState.RoadRage)
+        {
+            Assert.True(Control<dfLabel>("CountDown").IsVisible);
+            Run("wait 3.1");
+        }
+        else
+        {
+            Assert.NotEmpty(race.Waypoints);
+            Assert.NotNull(Finish());
+            MinimapColor road = ((MinimapColor[])UnityEngine.Object.FindObjectsOfType(typeof(MinimapColor))).First(m => m.partOfRace);
+            Assert.Equal(RaceManager.instance.GetColor(race.thisRace), road.renderer.material.color);
+            Assert.Contains("startRaceDescription: " + RaceManager.instance.RaceDescriptions[(int)mode], Shown());
+            Run("tap InterfaceManager.CloseStartRace");
+            Assert.Equal("3", Text("CountDown"));
+            Run("wait 1.1");
+            Assert.Equal("2", Text("CountDown"));
+            Run("wait 2");
+        }
+        Assert.Equal("GO", Text("CountDown"));
+        Assert.True(RaceManager.instance.RaceStarted);
+        Assert.Equal(mode != Account.GameState.Race, GameManager.instance.startTimer);
+    }
+
+    [Fact]
+    public void FinishingShowsThePlaceThenRewardsAndReturnsToTheGarage()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        Run("trigger " + Finish() + " TrafficCar(Clone)", "trigger " + Finish() + " TrafficCar(Clone)", "trigger " + Finish() + " " + Player.name);
+        Assert.Equal("You finished 2nd place!", Text("RaceEndedText"));
+
+        Run("wait 3");
+        Assert.True(Control<dfSprite>("EndScreen").IsVisible);
+        Assert.Equal(2, RaceManager.instance.currentRaceStats.Placement);
+        Assert.StartsWith("Track Time: ", Text("Reward1"));
+        Assert.Equal("Placement: 310", Text("Reward2"));
+        Assert.False(Control<dfLabel>("Reward3").IsVisible);
+        int money = Account.instance.Money;
+        Assert.Equal("Total: " + Account.instance.ConvertMoney(money), Text("totalLabel"));
+        Assert.Equal(money, PlayerPrefs.GetInt("Money"));
+        Assert.Equal(1, PlayerPrefs.GetInt("RateCounter"));
+        Assert.Equal(1, Account.instance.LevelRace);
+
+        output.Clear();
+        Run("tap InterfaceManager.CloseEndScreen", "wait 0.1");
+        Assert.Contains("AdmobAd: LoadInterstitialAd", output);
+        Assert.Equal(0, Application.loadedLevel);
+        Assert.Contains("Money: " + Account.instance.ConvertMoney(money), Shown());
+    }
+
+    [Fact]
+    public void AWinRaisesTheModesLevelAndMarksTheRaceCompleted()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        int index = RaceManager.instance.currentIndex;
+        Run("trigger " + Finish() + " " + Player.name, "trigger " + Finish() + " TrafficCar(Clone)", "wait 3");
+
+        Assert.Equal("You finished 1st place!", Text("RaceEndedText"));
+        Assert.Equal("Base Reward: 1.500", Text("Reward1"));
+        Assert.Equal(2, PlayerPrefs.GetInt("LevelRace"));
+        Assert.Equal(1, PlayerPrefs.GetInt("Race" + index));
+    }
+
+    [Fact]
+    public void TimedRaceIsLostWhenTheClockRunsOut()
+    {
+        Race(Account.GameState.TimedRace);
+        Go();
+        float length = RaceManager.instance.currentRace.timeToComplete;
+        Assert.Matches("^0:[0-5][0-9]$", Text("Timer"));
+        Assert.True(Control<dfSprite>("TimeBar").IsVisible);
+
+        Run("wait " + (length + 3));
+        Assert.True(Control<dfSprite>("EndScreen").IsVisible);
+        Assert.False(RaceManager.instance.currentRaceStats.PlayerWon);
+        Assert.Equal("00:00", Text("Timer"));
+        Assert.Equal(1, Account.instance.LevelTimed);
+    }
+
+    [Fact]
+    public void TimedRaceFinishedInTimeWinsTheTimeLeft()
+    {
+        Race(Account.GameState.GangTimed);
+        Go();
+        Run("trigger " + Finish() + " " + Player.name, "wait 3");
+
+        Assert.True(RaceManager.instance.currentRaceStats.PlayerWon);
+        Assert.StartsWith("Time Left: ", Text("Reward2"));
+        Assert.Equal(2, Account.instance.LevelCareer);
+    }
+
+    [Fact]
+    public void RoadRageTakedownsEndTheRace()
+    {
+        Race(Account.GameState.RoadRage);
+        Run("wait 3.5", "set " + Player.name + " velocity 0,0,15", "wait 4.5");
+        Assert.Equal(4, AICars().Length);
+
+        for (int i = 0; i < 4; i++)
+        {
+            SmartAICar target = null;
+            for (int tries = 0; target == null && tries < 20; tries++)
+            {
+                Run(i > 0 && tries == 0 ? "wait 3" : "wait 0.5");
+                target = AICars().FirstOrDefault(ai => !ai.name.StartsWith("Target"));
+            }
+            target.name = "Target" + i;
+            target.rigidbody.velocity = Vector3.zero;
+            Run("collide " + Player.name + " Target" + i);
+            if (i == 0)
+            {
+                Assert.True(Control<dfSprite>("TakeDownText").IsVisible);
+                Assert.True(Time.timeScale < 1f);
+                Assert.NotEqual(0f, GameManager.instance.carCamera.yawAngle);
+            }
+        }
+        Run("wait 8");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(Control<dfSprite>("TakeDownText").IsVisible);
+        Assert.Equal(4, RaceManager.instance.currentRaceStats.TakeDowns);
+        Assert.True(RaceManager.instance.currentRaceStats.PlayerWon);
+        Assert.StartsWith("Time Left: ", Text("Reward2"));
+        Assert.Equal("Takedowns: 140", Text("Reward3"));
+    }
+
+    [Fact]
+    public void RoadRageTimeUpPaysTheTakedownsAndEachAddsTime()
+    {
+        Race(Account.GameState.RoadRage);
+        Run("wait 3.5", "set " + Player.name + " velocity 0,0,15", "wait 1.5");
+        AICars()[0].name = "Target";
+        AICars()[0].rigidbody.velocity = Vector3.zero;
+        Run("collide " + Player.name + " Target", "wait 40");
+        Assert.False(Control<dfSprite>("EndScreen").IsVisible);
+
+        Run("wait 15");
+        Assert.True(Control<dfSprite>("EndScreen").IsVisible);
+        Assert.False(RaceManager.instance.currentRaceStats.PlayerWon);
+        Assert.Equal("Takedowns: 35", Text("Reward1"));
+    }
+
+    [Fact]
+    public void TrafficWaitsForSpeedAndCountsOnlySpawnedCars()
+    {
+        Race(Account.GameState.MarkedMan);
+        Go();
+        Run("wait 3");
+        Assert.Empty(AICars());
+
+        Run("set " + Player.name + " velocity 0,0,15", "wait 4.5");
+        Assert.Equal(4, AICars().Length);
+    }
+
+    [Fact]
+    public void MarkedManDeathLosesAndTheFinishWins()
+    {
+        Race(Account.GameState.MarkedMan);
+        Go();
+        Ram(Wall(), 60);
+        Run("wait 3");
+        Assert.True(Control<dfSprite>("EndScreen").IsVisible);
+        Assert.False(RaceManager.instance.currentRaceStats.PlayerWon);
+        Assert.False(Control<dfSprite>("DestroyedText").IsVisible);
+
+        Race(Account.GameState.MarkedMan);
+        Go();
+        Run("trigger " + Finish() + " " + Player.name, "wait 3");
+        Assert.True(RaceManager.instance.currentRaceStats.PlayerWon);
+        Assert.Equal(2, Account.instance.LevelMarked);
+    }
+}
