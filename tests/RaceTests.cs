@@ -255,4 +255,222 @@ public class RaceTests : GameTest
         Assert.True(RaceManager.instance.currentRaceStats.PlayerWon);
         Assert.Equal(2, Account.instance.LevelMarked);
     }
+
+    [Fact]
+    public void WallsAndSideHitsDamageTheCarAndADeathWrecksIt()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        CarHealth health = Player.GetComponent<CarHealth>();
+        GameObject wall = Wall();
+        Ram(wall, 20);
+        float hit = health.health;
+        Assert.True(hit < 2f);
+        Assert.True(health.SparksLeft.enableEmission || health.SparksRight.enableEmission);
+        Run("wait 1");
+        Assert.True(health.health < hit - 0.1f);
+        Run("part " + Player.name + " " + wall.name);
+        float parted = health.health;
+        Run("wait 1");
+        Assert.Equal(parted, health.health);
+        Assert.False(health.SparksLeft.enableEmission || health.SparksRight.enableEmission);
+
+        SmartAICar rival = AICars()[0];
+        rival.name = "Rival";
+        Run(string.Format("set {0} velocity 0,0,0", Player.name));
+        rival.transform.position = Player.transform.position - new Vector3(5, 0, 0);
+        rival.transform.eulerAngles = Vector3.zero;
+        rival.rigidbody.velocity = new Vector3(10, 0, 0);
+        Run("collide " + Player.name + " Rival");
+        Assert.True(health.health < parted);
+
+        wall = Wall();
+        Ram(wall, 60);
+        Assert.True(Control<dfSprite>("DestroyedText").IsVisible);
+        Run("part " + Player.name + " " + wall.name, "wait 3.5");
+        Assert.False(Control<dfSprite>("DestroyedText").IsVisible);
+        Assert.Equal(2f, health.health);
+        Assert.False(Control<dfSprite>("EndScreen").IsVisible);
+    }
+
+    [Fact]
+    public void NitroBoostsWhileItLastsAndRefills()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        GameManager game = GameManager.instance;
+        float speed = game.playerController.Speed;
+        Run("tap InterfaceManager.NitroPressed", "wait 0.5");
+        Assert.True(game.carHealth.Nitro.activeSelf);
+        Assert.True(game.CurrentCar.Nitro < game.maxNitro - 2f);
+        Assert.True(game.playerController.Speed > speed + 10f);
+        Assert.True(Control<dfSprite>("NitroArrow").FillAmount < 0.7f);
+
+        Run("tap InterfaceManager.NitroReleased");
+        Assert.False(game.carHealth.Nitro.activeSelf);
+        float left = game.CurrentCar.Nitro;
+        Run("wait 2");
+        Assert.True(game.CurrentCar.Nitro > left + 0.1f);
+    }
+
+    [Fact]
+    public void DrivingControlsMoveTheCar()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        CarControllerV2 car = GameManager.instance.playerController;
+        Run("tap InterfaceManager.ThrottlePressed", "wait 2");
+        Assert.True(car.Speed > 30f);
+        Assert.True(float.Parse(Text("Speed")) > 30f);
+
+        float yaw = Player.transform.eulerAngles.y;
+        Run("tap InterfaceManager.RightPressed", "wait 0.5", "tap InterfaceManager.RightReleased");
+        Assert.True(Mathf.LerpAngle(0, Player.transform.eulerAngles.y - yaw, 1) > 5f);
+        yaw = Player.transform.eulerAngles.y;
+        Run("tap InterfaceManager.LeftPressed", "wait 0.5", "tap InterfaceManager.LeftReleased");
+        Assert.True(Mathf.LerpAngle(0, Player.transform.eulerAngles.y - yaw, 1) < -5f);
+
+        float fast = car.Speed;
+        Run("tap InterfaceManager.ThrottleReleased", "tap InterfaceManager.BrakePressed", "wait 1", "tap InterfaceManager.BrakeReleased");
+        Assert.True(car.Speed < fast - 20f);
+        Run("tap InterfaceManager.HandbrakePressed", "wait 3");
+        Assert.True(car.Speed < 1f);
+
+        Run("tap InterfaceManager.SwitchUseControls", "tilt 0.25", "wait 0.1");
+        Assert.Equal(0.5f, car.steerInput);
+        Run("key LeftShift", "wait 0.1");
+        Assert.True(car.Speed > 40f);
+    }
+
+    [Fact]
+    public void AnUpsideDownCarIsPutBackAndUnstuckResets()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        Run(string.Format("set {0} eulerAngles 0,90,180", Player.name), "wait 1.5");
+        Assert.False(GameManager.instance.playerController.AllWheelsOnGround());
+        Run("wait 1");
+        Assert.True(GameManager.instance.playerController.AllWheelsOnGround());
+        Assert.Equal(90f, Player.transform.eulerAngles.y, 1);
+
+        float height = Player.transform.position.y;
+        Run("tap InterfaceManager.OpenPause", "tap InterfaceManager.Unstuck");
+        Assert.Equal(height + 1.5f, Player.transform.position.y, 3);
+        Assert.False(Control<dfSprite>("PauseScreen").IsVisible);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void PauseFreezesTimeAndKeepsTheSettings()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        Run("key Escape");
+        Assert.True(Control<dfSprite>("PauseScreen").IsVisible);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Contains("Money: 0", Shown());
+
+        Run("tap InterfaceManager.ShowOptions", "tap InterfaceManager.SwitchMuteMusic", "tap InterfaceManager.SwitchMuteSound", "tap InterfaceManager.SwitchUseControls");
+        Assert.True(Control<dfSprite>("PauseOptions").IsVisible);
+        Assert.True(GameManager.instance.Music.mute && GameManager.instance.engineAudio.mute);
+        Assert.True(Control<dfSprite>("MuteMusic").IsVisible && Control<dfSprite>("TiltControls").IsVisible);
+        Assert.Equal(new[] { 1, 1, 0 }, new[] { PlayerPrefs.GetInt("muteMusic"), PlayerPrefs.GetInt("muteSound"), PlayerPrefs.GetInt("UseControls") });
+
+        Run("wait 1.1", "key Escape");
+        Assert.False(Control<dfSprite>("PauseScreen").IsVisible);
+        Assert.Equal(1f, Time.timeScale);
+        Run("tap InterfaceManager.OpenPause", "tap InterfaceManager.CloseObjectivesList");
+        Assert.Equal(1f, Time.timeScale);
+        Run("tap InterfaceManager.CloseObjectivesList");
+        Assert.True(Control<dfSprite>("Interface").IsVisible);
+        Assert.False(InterfaceManager.instance.blur.enabled);
+    }
+
+    [Fact]
+    public void RetryReloadsTheRaceAndQuitReturnsToTheGarage()
+    {
+        Race(Account.GameState.Race);
+        GameManager first = GameManager.instance;
+        Run("tap InterfaceManager.Retry", "wait 0.1");
+        Assert.NotSame(first, GameManager.instance);
+        Assert.True(RaceManager.instance.RaceWarmup);
+
+        Run("tap InterfaceManager.QuitConfirm");
+        Assert.True(Control<dfSprite>("QuitConfirmScreen").IsVisible);
+        Run("tap InterfaceManager.Quit", "wait 0.1");
+        Assert.Equal(0, Application.loadedLevel);
+        Assert.Equal(9, PlayerPrefs.GetInt("Fuel"));
+    }
+
+    [Fact]
+    public void TheWorldMapShowsTheNetworkAndTheRoute()
+    {
+        Race(Account.GameState.Race, () => PlayerPrefs.SetInt("Race5", 1));
+        Run("tap InterfaceManager.OpenWorldMap");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(Control<dfSprite>("raceIcons").IsVisible);
+        Assert.Equal(RaceManager.instance.RaceDescriptions[0], Text("raceDescription"));
+        string[] colors = { "blue", "green", "red", "yellow" };
+        for (int i = 0; i < RaceManager.instance.Races.Count; i++)
+        {
+            RaceManager.Race race = RaceManager.instance.Races[i];
+            if (i != RaceManager.instance.currentIndex)
+                Assert.Equal(colors[i % 4], race.WorldMapIcon.GetComponent<dfSprite>().SpriteName);
+            Assert.Equal(i == 5, race.WorldMapIcon.transform.FindChild("Completed").GetComponent<dfControl>().IsVisible);
+        }
+        Vector3 start = InterfaceManager.instance.worldMapCamera.WorldToScreenPoint(RaceManager.instance.currentRace.thisRace.transform.position);
+        Assert.Equal(start.x - 16, Control<dfSprite>("iconStart").Position.x, 2);
+
+        Run("tap InterfaceManager.CloseWorldMap");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal("3", Text("CountDown"));
+    }
+
+    [Fact]
+    public void WrongWayShowsWhileDrivingAwayFromTheNextWaypoint()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        Vector3 ahead = RaceManager.instance.currentRace.Waypoints[0].position - Player.transform.position;
+        float yaw = (float)Math.Atan2(ahead.x, ahead.z) * Mathf.Rad2Deg;
+        Run(string.Format("set {0} eulerAngles 0,{1},0", Player.name, yaw + 180), "wait 0.2");
+        Assert.True(Control<dfSprite>("WrongWay").IsVisible);
+        Run(string.Format("set {0} eulerAngles 0,{1},0", Player.name, yaw), "wait 0.2");
+        Assert.False(Control<dfSprite>("WrongWay").IsVisible);
+    }
+
+    [Fact]
+    public void ShareAndTheShopPopUps()
+    {
+        Race(Account.GameState.Race);
+        Go();
+        Run("tap InterfaceManager.ShareToFacebook");
+        Assert.Contains("OpenURL https://www.facebook.com/dialog/feed?app_id=1234567890&link=https%3A%2F%2Fplay.google.com%2Fstore%2Fapps%2Fdetails%3Fid%3Dcom.example.driftracing&name=Dust+Drift+Racing+3D+Driver&caption=New+Highscore!&description=&picture=https%3A%2F%2Fcdn.example%2Ficon-w300.png&redirect_uri=http%3A%2F%2Fwww.facebook.com%2F", output);
+
+        Run("tap InterfaceManager.OpenGoToShop");
+        Assert.True(Control<dfSprite>("GoToShop").IsVisible);
+        Run("tap InterfaceManager.CloseGoToShop", "tap InterfaceManager.OpenShop", "tap InterfaceManager.OpenRefillGas");
+        Assert.True(Control<dfSprite>("ShopRefillGas").IsVisible);
+        Assert.Equal("50", Text("FuelPrice"));
+        foreach (string popUp in new[] { "FreeCoins", "BuyCoins", "BuyMoney" })
+        {
+            Run("wait 1.1", "key Escape", "tap InterfaceManager.Open" + popUp);
+            Assert.True(Control<dfSprite>("Shop" + popUp).IsVisible);
+        }
+        Assert.False(Control<dfSprite>("ShopRefillGas").IsVisible);
+        Assert.False(Control<dfSprite>("PauseScreen").IsVisible);
+    }
+
+    [Fact]
+    public void QuittingSavesTheNearestGarageForTheNextRace()
+    {
+        Race(Account.GameState.Race);
+        Vector3 garage = LevelManager.instance.Garages[2].position;
+        Run(string.Format("set {0} position {1},0,{2}", Player.name, garage.x, garage.z - 10), "tap InterfaceManager.QuitGame");
+        Assert.True(host.Quit);
+        Assert.Equal(2, PlayerPrefs.GetInt("lastGarage"));
+
+        Race(Account.GameState.Race);
+        Assert.Same(RaceManager.instance.Races[14].thisRace, RaceManager.instance.closestRace);
+    }
 }
