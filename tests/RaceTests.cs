@@ -70,6 +70,7 @@ public class RaceTests : GameTest
         Race(mode, () => PlayerPrefs.SetInt("FalconPowerUpgrade", 2));
 
         Assert.Equal(1, Application.loadedLevel);
+        Assert.Equal((int)mode, PlayerPrefs.GetInt("GameState"));
         Assert.NotNull(LevelManager.instance);
         Assert.NotNull(PrefabPoolManager.instance);
         Assert.Equal(136f, GameManager.instance.playerController.maxSpeed);
@@ -105,6 +106,13 @@ public class RaceTests : GameTest
         Assert.Equal("GO", Text("CountDown"));
         Assert.True(RaceManager.instance.RaceStarted);
         Assert.Equal(mode != Account.GameState.Race, GameManager.instance.startTimer);
+        if (opponents > 0)
+        {
+            SmartAICar rival = AICars()[0];
+            float distance = Vector3.Distance(rival.transform.position, race.Waypoints[0].position);
+            Run("wait 1");
+            Assert.True(Vector3.Distance(rival.transform.position, race.Waypoints[0].position) < distance - 2f);
+        }
     }
 
     [Fact]
@@ -322,6 +330,10 @@ public class RaceTests : GameTest
         Run("tap InterfaceManager.ThrottlePressed", "wait 2");
         Assert.True(car.Speed > 30f);
         Assert.True(float.Parse(Text("Speed")) > 30f);
+        Vector3 above = GameManager.instance.minimapCamera.transform.position - Player.transform.position;
+        Assert.True(above.y > 10f && Mathf.Abs(above.x) + Mathf.Abs(above.z) < 1f);
+        Vector3 behind = Player.transform.InverseTransformPoint(GameManager.instance.carCamera.transform.position);
+        Assert.True(behind.z < -3f);
 
         float yaw = Player.transform.eulerAngles.y;
         Run("tap InterfaceManager.RightPressed", "wait 0.5", "tap InterfaceManager.RightReleased");
