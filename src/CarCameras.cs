@@ -7,12 +7,13 @@ using UnityEngine;
 public class CarCameras : MonoBehaviour {
 
 	public Transform target;
-	public float distance = 6f;
-	public float height = 2.5f;
 	public float yawAngle;
 	public float rotationDamping = 3f;
 	public float currentYawRotationAngle;
 	public float wantedYawRotationAngle;
+
+	private float distance = 6f;
+	private float height = 2.5f;
 
 	void LateUpdate()
 	{

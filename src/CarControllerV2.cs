@@ -15,10 +15,9 @@ public class CarControllerV2 : MonoBehaviour {
 	public bool andHandBrake;
 	public float motorInput;
 	public float steerInput;
-	public float steerSpeed = 60f;
-	public float grip = 5f;
-	public float recoverTime = 3f;
-
+	private float steerSpeed = 60f;
+	private float grip = 5f;
+	private float recoverTime = 3f;
 	private bool wrecked;
 	private float startHealth;
 

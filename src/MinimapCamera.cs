@@ -3,7 +3,7 @@ using UnityEngine;
 public class MinimapCamera : MonoBehaviour {
 
 	public Transform target;
-	public float height = 100f;
+	private float height = 100f;
 
 	public void StartMinimapCamera()
 	{

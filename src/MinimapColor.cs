@@ -3,7 +3,12 @@ using UnityEngine;
 public class MinimapColor : MonoBehaviour {
 
 	public bool partOfRace;
-	public Color normalColor = Color.white;
+	private Color normalColor;
+
+	void Start()
+	{
+		normalColor = renderer.material.color;
+	}
 
 	void Update()
 	{

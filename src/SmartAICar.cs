@@ -8,12 +8,12 @@ public class SmartAICar : MonoBehaviour {
 
 	public Transform instance;
 	public float maxSpeed = 100f;
-	public float acceleration = 8f;
 	public bool Aggressive;
 	public bool finished;
 	public Transform forcePosRight;
 	public Transform forcePosLeft;
 
+	private float acceleration = 8f;
 	private bool wrecked;
 	private int waypoint;
 
