@@ -10,7 +10,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum KeyCode { Escape, LeftShift, UpArrow, DownArrow, LeftArrow, RightArrow, Space }
+    public enum KeyCode { Escape, LeftShift, UpArrow, DownArrow, LeftArrow, RightArrow }
 
     public static class Time
     {

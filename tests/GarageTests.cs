@@ -292,4 +292,16 @@ public class GarageTests : GameTest
         Assert.False(LevelSelect.instance.LevelSelectWindow.IsVisible);
         Assert.Equal(-600f, Control<dfControl>("RaceButton").Position.y, 1);
     }
+
+    [Fact]
+    public void TheHostSaysWhatItCannotDo()
+    {
+        Start();
+        Run("tap Garage.NoSuchHandler", "set NoSuchObject selectedIndex 1", "set CarDealerScroll noSuchField 1", "fly");
+
+        Assert.Contains("No handler Garage.NoSuchHandler in the scene", output);
+        Assert.Contains("No object NoSuchObject in the scene", output);
+        Assert.Contains("No member noSuchField on CarDealerScroll", output);
+        Assert.Contains(output, line => line.StartsWith("Commands: "));
+    }
 }
