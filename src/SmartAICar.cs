@@ -19,8 +19,10 @@ public class SmartAICar : MonoBehaviour {
 
 	void FixedUpdate()
 	{
+		if (wrecked)
+			return;
 		Transform target = GetTarget();
-		if (wrecked || target == null)
+		if (target == null)
 			return;
 
 		transform.LookAt(new Vector3(target.position.x, transform.position.y, target.position.z));
