@@ -89,7 +89,7 @@ public static partial class Scenes
         Account account = Make<Account>("Account", null);
         account.publicationCodes = new Account.Publication
         {
-            PackageName = "com.example.driftracing",
+            PackageName = "com.example.streetracing",
             InterstitialAndroid = "interstitial-unit",
             Supersonic = "rewarded-video-key",
             FACEBOOK_APP_ID = "1234567890",

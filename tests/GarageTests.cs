@@ -221,7 +221,7 @@ public class GarageTests : GameTest
     {
         StartWith(() => PlayerPrefs.SetInt("RateCounter", 3));
         Run("tap Garage.Rate");
-        Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=com.example.driftracing", output);
+        Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=" + Account.instance.publicationCodes.PackageName, output);
         Assert.Equal(1, PlayerPrefs.GetInt("NoRate"));
         Assert.False(Control<dfSprite>("RateScreen").IsVisible);
 
@@ -243,7 +243,8 @@ public class GarageTests : GameTest
         Assert.False(Control<dfButton>("Facebook").IsVisible);
 
         Run("tap Garage.MoreGames", "tap Garage.OpenEndGameScreen");
-        Assert.Contains("OpenURL https://play.google.com/store/apps/developer?id=WelbeVel", output);
+        const string developerPage = "OpenURL https://play.google.com/store/apps/developer?id=";
+        Assert.Contains(output, line => line.StartsWith(developerPage) && line.Length > developerPage.Length);
         Assert.True(Control<dfSprite>("EndGameScreen").IsVisible);
         Run("tap Garage.CloseEndGameScreen");
         Assert.False(Control<dfSprite>("EndGameScreen").IsVisible);

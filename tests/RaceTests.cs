@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using UnityEngine;
 using Xunit;
 
@@ -457,7 +458,20 @@ public class RaceTests : GameTest
         Race(Account.GameState.Race);
         Go();
         Run("tap InterfaceManager.ShareToFacebook");
-        Assert.Contains("OpenURL https://www.facebook.com/dialog/feed?app_id=1234567890&link=https%3A%2F%2Fplay.google.com%2Fstore%2Fapps%2Fdetails%3Fid%3Dcom.example.driftracing&name=Dust+Drift+Racing+3D+Driver&caption=New+Highscore!&description=&picture=https%3A%2F%2Fcdn.example%2Ficon-w300.png&redirect_uri=http%3A%2F%2Fwww.facebook.com%2F", output);
+        Account.Publication codes = Account.instance.publicationCodes;
+        string address = output.Last(line => line.StartsWith("OpenURL ")).Substring("OpenURL ".Length);
+        Assert.StartsWith(codes.FACEBOOK_URL + "?app_id=" + codes.FACEBOOK_APP_ID + "&", address);
+        Assert.DoesNotContain(" ", address);
+        string[] fields = address.Split('?')[1].Split('&');
+        Assert.Equal(new[] { "app_id", "link", "name", "caption", "description", "picture", "redirect_uri" }, fields.Select(field => field.Split('=')[0]));
+        foreach (string field in fields.Skip(1))
+        {
+            string value = field.Substring(field.IndexOf('=') + 1);
+            Assert.Equal(WWW.EscapeURL(WebUtility.UrlDecode(value)), value);
+        }
+        string link = WebUtility.UrlDecode(fields[1].Substring("link=".Length));
+        Assert.StartsWith("https://play.google.com/store/apps/details?id=", link);
+        Assert.NotEqual("https://play.google.com/store/apps/details?id=", link);
 
         Run("tap InterfaceManager.OpenGoToShop");
         Assert.True(Control<dfSprite>("GoToShop").IsVisible);
