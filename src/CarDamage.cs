@@ -58,7 +58,7 @@ public class CarDamage : MonoBehaviour
             var t = Vector3.Reflect(collision.transform.TransformDirection(collision.transform.InverseTransformDirection(collision.rigidbody.velocity)), collision.contacts[0].normal);
             // +1 when the contact lies in the front half of this car, -1 in the back half.
             var transformposition = Mathf.Sign(transform.InverseTransformPoint(collision.contacts[0].point).z);
-            rigidbody.AddForceAtPosition(-(t * force * -transformposition), transform.InverseTransformPoint(collision.contacts[0].point));
+            rigidbody.AddForceAtPosition(-(t * force * -transformposition), collision.contacts[0].point);
         }
         else {
             var hitter = collision.gameObject;
@@ -74,8 +74,8 @@ public class CarDamage : MonoBehaviour
             }
 
             var sCar = collision.gameObject.GetComponent<SmartAICar>();
-            int minforce = 500000;
-            var velocity = new Vector3(Mathf.Clamp(((Component) hitted.rigidbody).transform.InverseTransformDirection(rigidbody.velocity).x * rigidForce, minforce, 50000), 0, Mathf.Clamp(((Component) hitted.rigidbody).transform.InverseTransformDirection(rigidbody.velocity).z * velocityForce, minforce, 50000));
+            int minforce = 50000;
+            var velocity = new Vector3(Mathf.Clamp(((Component) hitted.rigidbody).transform.InverseTransformDirection(rigidbody.velocity).x * rigidForce, minforce, 500000), 0, Mathf.Clamp(((Component) hitted.rigidbody).transform.InverseTransformDirection(rigidbody.velocity).z * velocityForce, minforce, 500000));
 
             // This needs a SmartAICar on every object tagged "AI". A front-half contact pushes at
             // forcePosRight, otherwise at forcePosLeft.
@@ -115,7 +115,7 @@ public class CarDamage : MonoBehaviour
 
     void OnCollisionExit(Collision collision)
     {
-        if (SparksLeft == null && SparksRight == null)
+        if (SparksLeft == null || SparksRight == null)
             return;
 
         if (collision.gameObject.tag != "AI")

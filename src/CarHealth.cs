@@ -139,7 +139,7 @@ public class CarHealth : MonoBehaviour
 	void OnCollisionExit(Collision collision) {
         if (collision.gameObject.tag == "Wall")
         {
-            if (SparksLeft == null && SparksRight == null)
+            if (SparksLeft == null || SparksRight == null)
                 return;
 
             SparksLeft.enableEmission = false;

@@ -93,7 +93,8 @@ public class GameManager : MonoBehaviour {
 		SetPlayerValues();
 
 		smoothFollow.target = Player.transform;
-		minimapCamera.target = Player.transform;	
+		if (minimapCamera != null)
+			minimapCamera.target = Player.transform;
 		InterfaceManager.instance.Radar.target = Player;
 
 		SetStart();
@@ -130,13 +131,12 @@ public class GameManager : MonoBehaviour {
 			else
 			{
 				startFlippedTimer = false;
+				flippedTimer = 0f;
 			}
 
 			if (startFlippedTimer)
 			{
 				flippedTimer += Time.deltaTime;
-				// flippedTimer is cleared only by a reset, so separate short spells off the wheels
-				// below speed 2 add up toward the two seconds.
 				if (flippedTimer >= 2f)
 				{
 					ResetCarPosition();
@@ -184,9 +184,9 @@ public class GameManager : MonoBehaviour {
 				Vector3 delta = takedownObject.transform.position - Player.transform.position;
 				Vector3 dir = Player.transform.TransformDirection(transform.forward);
 				float temp = Vector3.Angle(delta, dir);
-				// Vector3.Angle gives 0 to 180 degrees only, so the sign of delta.z picks the side
-				// the camera swings to.
-				float f = temp * -Mathf.Sign(delta.z);
+				// Vector3.Angle gives 0 to 180 degrees only, so the side of the car that the target
+				// is on picks the side the camera swings to.
+				float f = temp * Mathf.Sign(Player.transform.InverseTransformDirection(delta).x);
 				carCamera.yawAngle = f;
 			}
 		}
@@ -341,7 +341,7 @@ public class GameManager : MonoBehaviour {
 		Vector3 delta = enemy.transform.position - Player.transform.position;
 		Vector3 dir = Player.transform.TransformDirection(transform.forward);
 		float temp = Vector3.Angle(delta, dir);
-		float f = temp * -Mathf.Sign(delta.z);
+		float f = temp * Mathf.Sign(Player.transform.InverseTransformDirection(delta).x);
 		takedownObject = enemy;
 		enemy.GetComponent<SmartAICar>().GetTakeDown();
 		StartCoroutine(takeDown(f));
@@ -450,8 +450,11 @@ public class GameManager : MonoBehaviour {
 		playerRigidbody.angularVelocity = Vector3.zero;
 		playerRigidbody.velocity = Vector3.zero;
 
-		carHealth.SparksLeft.enableEmission = false;
-		carHealth.SparksRight.enableEmission = false;
+		if (carHealth.SparksLeft != null && carHealth.SparksRight != null)
+		{
+			carHealth.SparksLeft.enableEmission = false;
+			carHealth.SparksRight.enableEmission = false;
+		}
     }
 	#endregion
 }

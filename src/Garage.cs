@@ -383,7 +383,7 @@ public class Garage : MonoBehaviour
 
 
 
-        while (Mathf.Abs(CarOwnedCamera.eulerAngles.y - endPos.y) > 0.5f)
+        while (Mathf.Abs(Mathf.DeltaAngle(CarOwnedCamera.eulerAngles.y, endPos.y)) > 0.5f)
         {
 
             // The turn eases in a quarter sine over 2 seconds; at elapsedTime 1 the camera is
@@ -543,7 +543,7 @@ public class Garage : MonoBehaviour
 
     public void OpenBuyCoins()
     {
-        if (shopOpen)
+        if (shopOpen && currentPopUpWindow != ShopIntro)
             return;
 
         ShopIntro.IsVisible = false;
@@ -571,7 +571,7 @@ public class Garage : MonoBehaviour
 
     public void OpenFreeCoins()
     {
-        if (shopOpen)
+        if (shopOpen && currentPopUpWindow != ShopIntro)
             return;
 
         ShopIntro.IsVisible = false;
@@ -1192,7 +1192,7 @@ public class Garage : MonoBehaviour
             // The preview bar starts 2 px past the current fill. Its length is the difference from
             // the fill computed here, plus 0.05 so it stays visible.
             HealthExtra.Padding.left = Mathf.RoundToInt(Health.Width * Health.Value) + 2;
-            var targetHealth = 1f / (9f / (currentCar.StartHealth + currentCar.HealthUpgrade * ((currentCar.EndHealth - currentCar.StartHealth) / 5f) - 1));
+            var targetHealth = 1f / (9f / (currentCar.StartHealth + (currentCar.HealthUpgrade + 1) * ((currentCar.EndHealth - currentCar.StartHealth) / 5f) - 1));
             var healthValue = targetHealth - Health.Value;
             HealthExtra.Value = healthValue + 0.05f;
             HealthExtra.IsVisible = true;
@@ -1266,7 +1266,7 @@ public class Garage : MonoBehaviour
             upgradeButton.Enable();
 
             TorqueExtra.Padding.left = Mathf.RoundToInt(Torque.Width * Torque.Value) + 2;
-            var targetTorque = 1f / (110f / (currentCar.StartTorque + currentCar.TorqueUpgrade * ((currentCar.EndTorque - currentCar.StartTorque) / 5f) - 150));
+            var targetTorque = 1f / (110f / (currentCar.StartTorque + (currentCar.TorqueUpgrade + 1) * ((currentCar.EndTorque - currentCar.StartTorque) / 5f) - 150));
             var torqueValue = targetTorque - Torque.Value;
             TorqueExtra.Value = torqueValue + 0.05f;
             TorqueExtra.IsVisible = true;
@@ -1302,7 +1302,7 @@ public class Garage : MonoBehaviour
             upgradeButton.Enable();
 
             NitroExtra.Padding.left = Mathf.RoundToInt(Nitro.Width * Nitro.Value) + 2;
-            var targetNitro = 1f / (11f / (currentCar.StartNitro + currentCar.NitroUpgrade * ((currentCar.EndNitro - currentCar.StartNitro) / 5f) - 5));
+            var targetNitro = 1f / (11f / (currentCar.StartNitro + (currentCar.NitroUpgrade + 1) * ((currentCar.EndNitro - currentCar.StartNitro) / 5f) - 5));
             var NitroValue = targetNitro - Nitro.Value;
             NitroExtra.Value = NitroValue + 0.05f;
             NitroExtra.IsVisible = true;
@@ -1336,7 +1336,7 @@ public class Garage : MonoBehaviour
             upgradeButton.Enable();
 
             BrakeExtra.Padding.left = Mathf.RoundToInt(Brake.Width * Brake.Value) + 2;
-            var targetBrake = 1f / (165f / (currentCar.StartBrake + currentCar.BrakeUpgrade * ((currentCar.EndBrake - currentCar.StartBrake) / 5f) - 150));
+            var targetBrake = 1f / (165f / (currentCar.StartBrake + (currentCar.BrakeUpgrade + 1) * ((currentCar.EndBrake - currentCar.StartBrake) / 5f) - 150));
             var BrakeValue = targetBrake - Brake.Value;
             BrakeExtra.Value = BrakeValue + 0.05f;
             BrakeExtra.IsVisible = true;

@@ -700,7 +700,7 @@ public class InterfaceManager : MonoBehaviour {
 
 	public void OpenBuyCoins()
 	{
-		if (shopOpen) return;
+		if (shopOpen && currentPopUpWindow != ShopIntro) return;
 
 		ShopIntro.IsVisible = false;
 		ShopBuyCoins.IsVisible = true;
@@ -727,7 +727,7 @@ public class InterfaceManager : MonoBehaviour {
 
 	public void OpenFreeCoins()
 	{
-		if (shopOpen) return;
+		if (shopOpen && currentPopUpWindow != ShopIntro) return;
 
 		ShopIntro.IsVisible = false;
 		ShopFreeCoins.IsVisible = true;

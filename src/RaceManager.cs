@@ -78,7 +78,7 @@ public class RaceManager : MonoBehaviour {
 				CheckAIPositioning();
 			}
 		}
-		if(RaceStarted){
+		if(RaceStarted && currentArrowTarget < currentRace.Waypoints.Count){
 			UpdateArrow();
 		}
 		CheckClosestRace();
@@ -157,6 +157,8 @@ public class RaceManager : MonoBehaviour {
 	{
 		List<Transform> AIsInSceneTemp = new List<Transform>(AIsInScene);
 		AIsInSceneTemp.ForEach(child => Destroy(child.gameObject));
+		AIsInScene.Clear();
+		AIsPresent = 0;
 	}
 
 	public void StartRaceManager(){
@@ -266,7 +268,7 @@ public class RaceManager : MonoBehaviour {
 
 		Transform ai = Instantiate (AIType, Vector3.zero, Quaternion.identity) as Transform;
 		int side = Random.Range (0, 2) == 1 ? 1 : -1;
-		Vector3 pos = GameManager.instance.Player.transform.position + GameManager.instance.Player.transform.forward * -7.5f + new Vector3(GameManager.instance.Player.transform.forward.z,0,GameManager.instance.Player.transform.forward.x)*(5*side);
+		Vector3 pos = GameManager.instance.Player.transform.position + GameManager.instance.Player.transform.forward * -7.5f + new Vector3(GameManager.instance.Player.transform.forward.z,0,-GameManager.instance.Player.transform.forward.x)*(5*side);
 		ai.position = pos + new Vector3 (0, 1.5f, 0);
 		ai.transform.LookAt (instance.navigationTarget.position);
 		ai.GetComponent<SmartAICar> ().instance = ai;

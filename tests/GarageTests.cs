@@ -193,12 +193,13 @@ public class GarageTests : GameTest
         Assert.False(Control<dfSprite>("ShopRefillGas").IsVisible);
         Assert.Equal(1f, Control<dfProgressBar>("Fuel").Value);
 
-        Run("tap Garage.OpenFreeCoins");
+        Run("tap Garage.OpenShop", "tap Garage.OpenFreeCoins");
         Assert.True(Control<dfSprite>("ShopFreeCoins").IsVisible);
         Run("wait 1.5", "key Escape");
         Assert.False(Control<dfSprite>("ShopFreeCoins").IsVisible);
 
-        Run("tap Garage.OpenBuyCoins");
+        Run("tap Garage.OpenShop", "tap Garage.OpenBuyCoins");
+        Assert.False(Control<dfSprite>("ShopIntro").IsVisible);
         Assert.True(Control<dfSprite>("ShopBuyCoins").IsVisible);
         Run("tap Garage.OpenBuyMoney");
         Assert.True(Control<dfSprite>("ShopBuyMoney").IsVisible);

@@ -192,6 +192,7 @@ public class RaceTests : GameTest
         Run("wait 3.5", "set " + Player.name + " velocity 0,0,15", "wait 4.5");
         Assert.Equal(4, AICars().Length);
 
+        float[] pushes = new float[4];
         for (int i = 0; i < 4; i++)
         {
             SmartAICar target = null;
@@ -202,7 +203,10 @@ public class RaceTests : GameTest
             }
             target.name = "Target" + i;
             target.rigidbody.velocity = Vector3.zero;
-            Run("collide " + Player.name + " Target" + i);
+            target.transform.position = Player.transform.position + new Vector3(0, 0, 3);
+            Run(string.Format("set {0} eulerAngles 0,0,0", Player.name), string.Format("set {0} velocity 0,0,{1}", Player.name, i == 0 ? 10 : 30));
+            Run("collide " + Player.name + " Target" + i, "wait 0.1");
+            pushes[i] = target.rigidbody.velocity.magnitude;
             if (i == 0)
             {
                 Assert.True(Control<dfSprite>("TakeDownText").IsVisible);
@@ -217,6 +221,8 @@ public class RaceTests : GameTest
         Assert.True(RaceManager.instance.currentRaceStats.PlayerWon);
         Assert.StartsWith("Time Left: ", Text("Reward2"));
         Assert.Equal("Takedowns: 140", Text("Reward3"));
+        Assert.True(pushes[0] < pushes[1]);
+        Assert.DoesNotContain(output, line => line.Contains("Exception"));
     }
 
     [Fact]
@@ -243,7 +249,12 @@ public class RaceTests : GameTest
         Run("wait 3");
         Assert.Empty(AICars());
 
-        Run("set " + Player.name + " velocity 0,0,15", "wait 4.5");
+        float yaw = Player.transform.eulerAngles.y;
+        Run(string.Format("set {0} eulerAngles 0,{1},0", Player.name, yaw + 45), "set " + Player.name + " velocity 0,0,15");
+        for (int tries = 0; AICars().Length == 0 && tries < 200; tries++)
+            Run("wait 0.02");
+        Assert.Equal(5f, Mathf.Abs(Player.transform.InverseTransformPoint(AICars()[0].transform.position).x), 0);
+        Run(string.Format("set {0} eulerAngles 0,{1},0", Player.name, yaw), "set " + Player.name + " velocity 0,0,15", "wait 4.5");
         Assert.Equal(4, AICars().Length);
     }
 
@@ -360,6 +371,7 @@ public class RaceTests : GameTest
     {
         Race(Account.GameState.Race);
         Go();
+        GameManager.instance.carHealth.SparksLeft = GameManager.instance.carHealth.SparksRight = null;
         Run(string.Format("set {0} eulerAngles 0,90,180", Player.name), "wait 1.5");
         Assert.False(GameManager.instance.playerController.AllWheelsOnGround());
         Run("wait 1");
@@ -371,6 +383,7 @@ public class RaceTests : GameTest
         Assert.Equal(height + 1.5f, Player.transform.position.y, 3);
         Assert.False(Control<dfSprite>("PauseScreen").IsVisible);
         Assert.Equal(1f, Time.timeScale);
+        Assert.DoesNotContain(output, line => line.Contains("Exception"));
     }
 
     [Fact]
@@ -480,7 +493,7 @@ public class RaceTests : GameTest
         Assert.Equal("50", Text("FuelPrice"));
         foreach (string popUp in new[] { "FreeCoins", "BuyCoins", "BuyMoney" })
         {
-            Run("wait 1.1", "key Escape", "tap InterfaceManager.Open" + popUp);
+            Run("wait 1.1", "key Escape", "tap InterfaceManager.OpenShop", "tap InterfaceManager.Open" + popUp);
             Assert.True(Control<dfSprite>("Shop" + popUp).IsVisible);
         }
         Assert.False(Control<dfSprite>("ShopRefillGas").IsVisible);
