@@ -75,7 +75,7 @@ public class CarDamage : MonoBehaviour
 
             var sCar = collision.gameObject.GetComponent<SmartAICar>();
             int minforce = 50000;
-            var velocity = new Vector3(Mathf.Clamp(((Component) hitted.rigidbody).transform.InverseTransformDirection(rigidbody.velocity).x * rigidForce, minforce, 500000), 0, Mathf.Clamp(((Component) hitted.rigidbody).transform.InverseTransformDirection(rigidbody.velocity).z * velocityForce, minforce, 500000));
+            var velocity = new Vector3(Mathf.Clamp(hitted.rigidbody.transform.InverseTransformDirection(rigidbody.velocity).x * rigidForce, minforce, 500000), 0, Mathf.Clamp(hitted.rigidbody.transform.InverseTransformDirection(rigidbody.velocity).z * velocityForce, minforce, 500000));
 
             // This needs a SmartAICar on every object tagged "AI". A front-half contact pushes at
             // forcePosRight, otherwise at forcePosLeft.

@@ -1566,7 +1566,7 @@ public class Garage : MonoBehaviour
         {
             // Only the item started last can fire followUpAnimation, and only if endOfAnimation is
             // set. That way the follow-up runs once per bar.
-            bool isLast = (i == Elements.Count - 1 && endOfAnimation) ? true : false;
+            bool isLast = i == Elements.Count - 1 && endOfAnimation;
             StartCoroutine(ItemAnimation(Elements[i], AnchorTop, AnchorBot, horizontal, inverse, isLast, speed));
             yield return new WaitForSeconds(waitTime);
 

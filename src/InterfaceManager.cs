@@ -231,7 +231,7 @@ public class InterfaceManager : MonoBehaviour {
 	//Advertentie van admob provider
 	public void ShowAd() {
 		// A nonzero "Ads" pref skips loading the interstitial.
-		if (System.Convert.ToBoolean(PlayerPrefs.GetInt("Ads")) == true) return;
+		if (System.Convert.ToBoolean(PlayerPrefs.GetInt("Ads"))) return;
 		
 		AdmobAd.Instance().Init(Account.instance.publicationCodes.InterstitialAndroid);
 		AdmobAd.Instance().LoadInterstitialAd();
