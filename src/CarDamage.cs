@@ -57,8 +57,8 @@ public class CarDamage : MonoBehaviour
             int force = 5000;
             var t = Vector3.Reflect(collision.transform.TransformDirection(collision.transform.InverseTransformDirection(collision.rigidbody.velocity)), collision.contacts[0].normal);
             // +1 when the contact lies in the front half of this car, -1 in the back half.
-            var transformposition = Mathf.Sign(transform.InverseTransformPoint(collision.contacts[0].point).z);
-            rigidbody.AddForceAtPosition(-(t * force * -transformposition), collision.contacts[0].point);
+            var contactHalf = Mathf.Sign(transform.InverseTransformPoint(collision.contacts[0].point).z);
+            rigidbody.AddForceAtPosition(-(t * force * -contactHalf), collision.contacts[0].point);
         }
         else {
             var hitter = collision.gameObject;

@@ -183,11 +183,11 @@ public class GameManager : MonoBehaviour {
 			{
 				Vector3 delta = takedownObject.transform.position - Player.transform.position;
 				Vector3 dir = Player.transform.TransformDirection(transform.forward);
-				float temp = Vector3.Angle(delta, dir);
+				float angle = Vector3.Angle(delta, dir);
 				// Vector3.Angle gives 0 to 180 degrees only, so the side of the car that the target
 				// is on picks the side the camera swings to.
-				float f = temp * Mathf.Sign(Player.transform.InverseTransformDirection(delta).x);
-				carCamera.yawAngle = f;
+				float yaw = angle * Mathf.Sign(Player.transform.InverseTransformDirection(delta).x);
+				carCamera.yawAngle = yaw;
 			}
 		}
 		
@@ -340,11 +340,11 @@ public class GameManager : MonoBehaviour {
 	{
 		Vector3 delta = enemy.transform.position - Player.transform.position;
 		Vector3 dir = Player.transform.TransformDirection(transform.forward);
-		float temp = Vector3.Angle(delta, dir);
-		float f = temp * Mathf.Sign(Player.transform.InverseTransformDirection(delta).x);
+		float angle = Vector3.Angle(delta, dir);
+		float yaw = angle * Mathf.Sign(Player.transform.InverseTransformDirection(delta).x);
 		takedownObject = enemy;
 		enemy.GetComponent<SmartAICar>().GetTakeDown();
-		StartCoroutine(takeDown(f));
+		StartCoroutine(takeDown(yaw));
 
 		RaceManager.instance.currentRaceStats.TakeDowns++;
 

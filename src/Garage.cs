@@ -852,13 +852,13 @@ public class Garage : MonoBehaviour
         // This needs an active object named "Cars" whose children are the menu models. Each
         // matched model must have Normal and Silhouette children. Owned cars show Normal; locked
         // cars show the silhouette.
-        Transform carules = GameObject.Find("Cars").transform;
+        Transform cars = GameObject.Find("Cars").transform;
 
         for (var i = 0; i < Account.instance.Cars.Count; i++)
         {
 
 
-            foreach (Transform model in carules)
+            foreach (Transform model in cars)
             {
 
                 if (Account.instance.Cars[i].MenuModel == model.gameObject)
